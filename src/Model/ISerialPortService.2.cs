@@ -11,10 +11,11 @@ namespace CoCheckApp.Model
     /// a bool, the TestResults and an Exception together. IsOpen is the only member that answers
     /// directly without a callback, so it can be checked before issuing other calls.
     /// </summary>
-    public interface ISerialPortService
+    public partial interface ISerialPortService
     {
         /// <summary>
         /// Attempt to connect to the device that conncts on the usb port
+        /// A null port in the callback signals failure, with the exception set.
         /// </summary>
         /// <param name="callback">The function that will be calles once the data is retrived or failed</param>
         void Connect(Action<SerialPort, Exception> callback);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
-using CoCheckApp.Messaging;
-using CoCheckApp.Utils;
 
 namespace CoCheckApp.Model {
     /// <summary>
@@ -154,7 +152,7 @@ namespace CoCheckApp.Model {
                         case TestType.SNIP:
                             SnipSubTestTypes s = PatientDataService.GetValueFromDescription<SnipSubTestTypes>(testResult.SubTestType);
                             switch(s) {
-                                case SnipSubTestTypes.Black_And_Hyatt:
+                                case SnipSubTestTypes.Uldry_And_Fitiing:
                                     // Valid for ages 20 up to but not including 80. MinPredicted
                                     // sits a fixed amount below Predicted: a male aged 40 gives
                                     // 126.8 - 16.8 = 110, so MinPredicted is 110 - 39.032 =
@@ -418,7 +416,7 @@ namespace CoCheckApp.Model {
                         SnipSubTestTypes s = PatientDataService.GetValueFromDescription<SnipSubTestTypes>(testResult.SubTestType);
                         switch (s)
                         {
-                            case SnipSubTestTypes.Black_And_Hyatt:
+                            case SnipSubTestTypes.Uldry_And_Fitiing:
                                 if (_patientData.Age >= 20 && _patientData.Age < 80)
                                 {
                                     if (_patientData.Gender == "Male")

@@ -17,6 +17,7 @@ using System.IO;
 using System.Windows.Forms;
 using PdfSharp.Pdf;
 using PdfSharp.Drawing;
+using XFontStyle = PdfSharp.Drawing.XFontStyleEx;
 using GalaSoft.MvvmLight.Threading;
 using CoCheckApp.Model;
 
@@ -775,7 +776,7 @@ namespace CoCheckApp.ViewModel
 
                     gfx.DrawString("MRPD", strFormat, whiteBrush, new XRect(10 + (blockWidth * 2), tableRect.Y + 1, blockWidth, 15), xStringFormat);
                     gfx.DrawString("MRR", strFormat, whiteBrush, new XRect(10 + (blockWidth * 3), tableRect.Y + 1, blockWidth, 15), xStringFormat);
-                    gfx.DrawString("% " + LocalizationProvider.GetLocalizedValue<string>("Predicted"), strFormat, whiteBrush, new XRect(10 + (blockWidth * 4), tableRect.Y + 1, blockWidth, 15), xStringFormat);
+                    gfx.DrawString("% " + LocalizationProvider.GetLocalizedValue<string>("lblPredicted"), strFormat, whiteBrush, new XRect(10 + (blockWidth * 4), tableRect.Y + 1, blockWidth, 15), xStringFormat);
 
                     double tempY = 0;
                     int tempIndex = 1;

@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
-using Unit = CoCheckApp.Model.Unit;
 using System.Windows.Input;
 using System.IO;
 using System.Linq;
