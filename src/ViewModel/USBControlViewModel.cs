@@ -510,10 +510,10 @@ namespace CoCheckApp.ViewModel
         private void DeleteAllTests()
         {
 
-            // Nothing here re-enables StartLoadBtnEnabled after the delete.
             StartLoadBtnEnabled = false;
             _serialPortService.DeleteAllTests((bool item, Exception error) =>
             {
+                StartLoadBtnEnabled = true;
             });
         }
 
