@@ -117,7 +117,7 @@ namespace RPCheck.Stubs
             double plateau = type == "SNIP" ? 0.04 : 1.4 + _random.NextDouble();
             double release = 0.4;
             double lead = 0.2;
-            double length = lead + rise + plateau + release + 0.2;
+            double length = lead + rise + plateau + release + 0.3;
             double sign = type == "MIP" ? -1 : 1;
 
             double[] samples = new double[(int)(length * SamplesPerSecond)];
@@ -141,21 +141,21 @@ namespace RPCheck.Stubs
             double[] size = samples.Select(Math.Abs).ToArray();
             int window = Math.Min(SamplesPerSecond, size.Length);
 
+            double[] averages = _tests.Select(t => t == null ? 0 : Average(t)).ToArray();
+            int best = Array.IndexOf(averages, averages.Max());
+            int[] inRange = averages.Select(a => a > 0 && a >= 0.9 * averages[best] ? 1 : 0).ToArray();
+
             int peakAt = Array.IndexOf(size, size.Max());
             int averageAt = BestStart(size.Length - window + 1, i => size.Skip(i).Take(window).Average());
             int riseAt = BestStart(size.Length - SlopeWindow, i => size[i + SlopeWindow] - size[i]);
             int fallAt = BestStart(size.Length - SlopeWindow, i => size[i] - size[i + SlopeWindow]);
             double slopeTime = (double)SlopeWindow / SamplesPerSecond;
 
-            double[] averages = _tests.Select(t => t == null ? 0 : Average(t)).ToArray();
-            int best = Array.IndexOf(averages, averages.Max());
-            int[] inRange = averages.Select(a => a > 0 && a >= 0.9 * averages[best] ? 1 : 0).ToArray();
-
             List<object> fields = new List<object>
             {
                 "OK", slot + 1, _testTypes[slot], samples.Length, (double)samples.Length / SamplesPerSecond,
                 peakAt, size[peakAt],
-                Average(samples), averageAt, averageAt + window - 1,
+                averages[slot], averageAt, averageAt + window - 1,
                 (size[riseAt + SlopeWindow] - size[riseAt]) / slopeTime, riseAt, riseAt + SlopeWindow,
                 (size[fallAt] - size[fallAt + SlopeWindow]) / slopeTime, fallAt, fallAt + SlopeWindow,
                 inRange.Sum(), best + 1
