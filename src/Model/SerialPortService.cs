@@ -78,7 +78,7 @@ namespace CoCheckApp.Model
                         _unitService.SetUnitData(new UnitData
                         {
                             FirmwareVersion = unit[1],
-                            BatteryVoltage = double.Parse(unit[2], CultureInfo.InvariantCulture),
+                            BatteryVoltage = Number(unit[2]),
                             TestType = (TestType)Enum.Parse(typeof(TestType), unit[3]),
                             TestCount = int.Parse(unit[4])
                         });

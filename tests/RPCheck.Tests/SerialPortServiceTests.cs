@@ -76,6 +76,12 @@ namespace RPCheck.Tests
                 _unit.Service.StartTest(type, Set, true, true, (done, result, error) => answer((done, result, error))));
         }
 
+        private (bool Done, TestResults Result, Exception Error) LoadTest(int id)
+        {
+            return Program.Answer<(bool, TestResults, Exception)>(answer =>
+                _unit.Service.LoadTest(id, Set, (done, result, error) => answer((done, result, error))));
+        }
+
         [Fact]
         public void ConnectFindsTheUnitAndFillsItsData()
         {
@@ -146,15 +152,15 @@ namespace RPCheck.Tests
         {
             TestResults started = StartTest(TestType.MIP).Result;
 
-            var stored = Program.Answer<(bool, TestResults, Exception)>(answer => _unit.Service.LoadTest(started.Id, Set, (done, result, error) => answer((done, result, error))));
-            var missing = Program.Answer<(bool, TestResults, Exception)>(answer => _unit.Service.LoadTest(started.Id + 1, Set, (done, result, error) => answer((done, result, error))));
+            var stored = LoadTest(started.Id);
+            var missing = LoadTest(started.Id + 1);
 
-            Assert.True(stored.Item1);
-            Assert.Equal(started.data.Select(p => p.Data), stored.Item2.data.Select(p => p.Data));
-            Assert.True(stored.Item2.data.Max(p => p.Data) <= 0);
-            Assert.False(missing.Item1);
-            Assert.Null(missing.Item2);
-            Assert.Equal("Unable to load test, no test at that index.", missing.Item3.Message);
+            Assert.True(stored.Done);
+            Assert.Equal(started.data.Select(p => p.Data), stored.Result.data.Select(p => p.Data));
+            Assert.True(stored.Result.data.Max(p => p.Data) <= 0);
+            Assert.False(missing.Done);
+            Assert.Null(missing.Result);
+            Assert.Equal("Unable to load test, no test at that index.", missing.Error.Message);
             Assert.Contains("Unable to load test, no test at that index.", Program.Snackbars(_unit.Main));
         }
 
@@ -175,8 +181,7 @@ namespace RPCheck.Tests
             Assert.True(startEnabled.Task.Wait(TimeSpan.FromSeconds(20)), "start stays disabled");
             Assert.Equal(0, _unit.Patients.TestsInMemoryCount());
             Assert.Contains("Test records deleted.", Program.Snackbars(_unit.Main));
-            var gone = Program.Answer<(bool, TestResults, Exception)>(answer => _unit.Service.LoadTest(1, Set, (done, result, error) => answer((done, result, error))));
-            Assert.False(gone.Item1);
+            Assert.False(LoadTest(1).Done);
         }
     }
 }
