@@ -132,7 +132,7 @@ namespace CoCheckApp.Model {
                                         }
                                         else
                                         {
-                                            testResult.Predicted = 40.0 - (0.57 * _patientData.Weight);
+                                            testResult.Predicted = 40.0 + (0.57 * _patientData.Weight);
                                         }
                                     }
                                     else if (_patientData.Age >= 18)
@@ -191,11 +191,11 @@ namespace CoCheckApp.Model {
             //We need that info applied to the test results here within the service
             if (testResult.TestType != TestType.SNIP)
             {
-                // The in-range flag comes from the device as an array that runs in step with the
-                // list order. TestsInRange must have at least as many entries as the list.
+                // The in-range flag comes from the device as an array that runs by test Id: entry
+                // Id-1 belongs to the test with that Id.
                 for (int i = 0; i < _patientData.TestResults.Count(); ++i)
                 {
-                    _patientData.TestResults[i].InRange = Convert.ToBoolean(testResult.TestsInRange[i]);
+                    _patientData.TestResults[i].InRange = Convert.ToBoolean(testResult.TestsInRange[_patientData.TestResults[i].Id - 1]);
                     // Every best flag is cleared first, so after the lookup below at most one test
                     // is marked best.
                     _patientData.TestResults[i].IsBestTest = false;
@@ -395,7 +395,7 @@ namespace CoCheckApp.Model {
                                     }
                                     else
                                     {
-                                        testResult.Predicted = 40.0 - (0.57 * _patientData.Weight);
+                                        testResult.Predicted = 40.0 + (0.57 * _patientData.Weight);
                                     }
                                 }
                                 else if (_patientData.Age >= 18)
@@ -421,18 +421,13 @@ namespace CoCheckApp.Model {
                                 {
                                     if (_patientData.Gender == "Male")
                                     {
-                                        // The constants here differ from the ones in
-                                        // SaveTestResults. A male aged 40 gives -16.8 + 118 =
-                                        // 101.2, so MinPredicted is 62.168.
-                                        testResult.Predicted = (-0.42 * _patientData.Age + 126.0 - 8.0);
+                                        testResult.Predicted = (-0.42 * _patientData.Age + 126.8);
                                         testResult.MinPredicted = (testResult.Predicted - 39.032);
                                     }
                                     else
                                     {
-                                        testResult.Predicted = (-0.22 * _patientData.Age + 94.0 - 8.0);
-                                        // The female offset here is 27.88, while SaveTestResults
-                                        // uses 28.044.
-                                        testResult.MinPredicted = (testResult.Predicted - 27.88);
+                                        testResult.Predicted = (-0.22 * _patientData.Age + 94.9);
+                                        testResult.MinPredicted = (testResult.Predicted - 28.044);
                                     }
                                 }
                                 break;
@@ -479,14 +474,14 @@ namespace CoCheckApp.Model {
         }
 
         /// <summary>
-        /// The id is used as a one-based position in the list, not compared with TestResults.Id.
-        /// The result stays in the list and is only flagged.
+        /// Flags the result whose Id is id. The result stays in the list and is only flagged.
         /// </summary>
         public void MarkTestAsDeleted(int id, Action<Exception> callback) {
 
-            if( id <= _patientData.TestResults.Count )
+            var result = _patientData.TestResults.FirstOrDefault(t => t.Id == id);
+            if( result != null )
             {
-                _patientData.TestResults[id-1].IsDeleted = true;
+                result.IsDeleted = true;
             }
 
             callback(null);

@@ -42,6 +42,7 @@ namespace RPCheck.Tests
         [InlineData(TestType.MIP, "Black And Hyatt (20-74 yrs)", "Female", 40, 83.6, 0)]
         [InlineData(TestType.MIP, "Wilson (7-70 years)", "Male", 12, 97.0, 0)]
         [InlineData(TestType.MIP, "Wilson (7-70 years)", "Male", 30, 111.1, 0)]
+        [InlineData(TestType.MIP, "Wilson (7-70 years)", "Female", 16, 79.9, 0)]
         [InlineData(TestType.SNIP, "Uldry And Fitiing (20-80 yrs)", "Male", 40, 110.0, 70.968)]
         public void SaveTestResultsSetsPredictedAndPercentageForEachReferenceSet(TestType type, string subType, string gender, int age, double predicted, double minPredicted)
         {
@@ -71,12 +72,14 @@ namespace RPCheck.Tests
         public void SaveTestResultsFlagsInRangeAndBestAcrossTheListAndAddsAnIdOnce()
         {
             PatientDataService service = Patient("Male", 40);
-            TestResults first = Result(1, TestType.MEP, "Black And Hyatt (20-74 yrs)", 100.0, 1, 1);
+            // The unit sends test 2 before test 1; its flags run by test Id, not by list order.
             TestResults second = Result(2, TestType.MEP, "Black And Hyatt (20-74 yrs)", 95.0, 1, 1, 1);
-            service.SaveTestResults(first);
+            TestResults first = Result(1, TestType.MEP, "Black And Hyatt (20-74 yrs)", 100.0, 1, 1, 0);
             service.SaveTestResults(second);
+            service.SaveTestResults(first);
 
-            Assert.True(first.InRange && second.InRange);
+            Assert.True(first.InRange);
+            Assert.False(second.InRange);
             Assert.True(first.IsBestTest);
             Assert.False(second.IsBestTest);
 
@@ -85,6 +88,7 @@ namespace RPCheck.Tests
 
             Assert.Equal(2, service.TestsInMemoryCount());
             Assert.False(first.InRange);
+            Assert.True(second.InRange);
             Assert.False(first.IsBestTest);
             Assert.True(second.IsBestTest);
         }
@@ -102,6 +106,20 @@ namespace RPCheck.Tests
             Assert.Equal("Wilson (7-70 years)", result.SubTestType);
             Assert.Equal(100.8, result.Predicted, 6);
             Assert.Equal(80.0 / 100.8 * 100, result.PredictedPercentage, 6);
+
+            // Choosing the SNIP set that a result was saved with gives back the same values.
+            foreach (string gender in new[] { "Male", "Female" })
+            {
+                PatientDataService snip = Patient(gender, 40);
+                TestResults saved = Result(1, TestType.SNIP, "Uldry And Fitiing (20-80 yrs)", 60.0);
+                snip.SaveTestResults(saved);
+                double predicted = saved.Predicted, minPredicted = saved.MinPredicted;
+
+                snip.UpdatePredictedValues("Uldry And Fitiing (20-80 yrs)", (done, error) => Assert.True(done));
+
+                Assert.Equal(predicted, saved.Predicted, 6);
+                Assert.Equal(minPredicted, saved.MinPredicted, 6);
+            }
         }
 
         [Fact]
@@ -136,10 +154,10 @@ namespace RPCheck.Tests
         public void MarkTestAsDeletedFlagsTheResultAndKeepsIt()
         {
             PatientDataService service = Patient("Male", 40);
-            service.SaveTestResults(Result(1, TestType.SNIP, "Uldry And Fitiing (20-80 yrs)", 60.0));
             service.SaveTestResults(Result(2, TestType.SNIP, "Uldry And Fitiing (20-80 yrs)", 70.0));
+            service.SaveTestResults(Result(1, TestType.SNIP, "Uldry And Fitiing (20-80 yrs)", 60.0));
 
-            service.MarkTestAsDeleted(2, error => Assert.Null(error));
+            service.MarkTestAsDeleted(1, error => Assert.Null(error));
 
             List<TestResults> results = null;
             service.GetTestResults((list, error) => results = list);
