@@ -170,8 +170,8 @@ namespace LiveCharts.Wpf
         protected override void OnRender(DrawingContext dc)
         {
             if (Series == null) return;
-            List<ObservablePoint> points = Series.Where(s => s?.Values != null)
-                .SelectMany(s => s.Values.OfType<ObservablePoint>()).Where(p => !double.IsNaN(p.X) && !double.IsNaN(p.Y)).ToList();
+            List<ISeries> shown = Series.Where(s => s?.Values != null).ToList();
+            List<ObservablePoint> points = shown.SelectMany(s => s.Values.OfType<ObservablePoint>()).Where(p => !double.IsNaN(p.X) && !double.IsNaN(p.Y)).ToList();
             if (points.Count == 0 || ActualWidth <= 2 * PlotMargin || ActualHeight <= 2 * PlotMargin) return;
 
             double minX = Math.Min(0, points.Min(p => p.X));
@@ -195,7 +195,6 @@ namespace LiveCharts.Wpf
             DrawText(dc, AxisX?.FirstOrDefault()?.Title, new Point(plot.Right - 60, plot.Bottom + 20), Brushes.Black);
             DrawText(dc, AxisY?.FirstOrDefault()?.Title, new Point(2, plot.Top - 16), Brushes.Black);
 
-            List<ISeries> shown = Series.Where(s => s?.Values != null).ToList();
             double legendX = plot.Left;
             for (int i = 0; i < shown.Count && LegendLocation == LegendLocation.Top; i++)
             {
