@@ -329,6 +329,10 @@ namespace CoCheckApp.Model {
             foreach (TestResults testResult in _patientData.TestResults)
             {
                 testResult.SubTestType = subType;
+                // A set with no equation for the patient's age leaves no predicted value, not the
+                // previous set's.
+                testResult.Predicted = 0;
+                testResult.PredictedPercentage = 0;
                 switch (testResult.TestType)
                 {
                     case TestType.MEP:

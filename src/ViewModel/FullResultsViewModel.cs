@@ -73,10 +73,11 @@ namespace CoCheckApp.ViewModel
 
         private void GetTestResultsCallback(List<TestResults> results, Exception ex)
         {
-            // Takes the first result flagged as best. If none is flagged, TestResult is null and
-            // the next line throws; the ex argument is never checked.
+            // A failed load leaves the screen empty. The table shows the first result flagged as
+            // best; with none flagged, only the chart is filled.
+            if (ex != null) return;
             TestResult = results.FirstOrDefault(t => t.IsBestTest == true);
-            SubVm = new ResultsTableViewModel(TestResult.Id, _patientDataService, true);
+            if (TestResult != null) SubVm = new ResultsTableViewModel(TestResult.Id, _patientDataService, true);
             // The chart acts only on Ids 1 and 2, so FillGraphWithValues must map to one of them
             // to be drawn.
             Messenger.Default.Send(new MessageObject { Id = (int)EnumUtilities.MsgObjectMsg.FillGraphWithValues, Payload = results });

@@ -33,7 +33,8 @@ namespace CoCheckApp.ViewModel
         }
         private void GetTestResultCallback(TestResults testResult, Exception ex)
         {
-
+            // A failed or empty load leaves the table empty.
+            if (ex != null || testResult == null) return;
             TestResult = testResult;
 
             // Three or more passed tests count as passing the ATS/ERS 2004 quality check. Fewer

@@ -107,6 +107,13 @@ namespace RPCheck.Tests
             Assert.Equal(100.8, result.Predicted, 6);
             Assert.Equal(80.0 / 100.8 * 100, result.PredictedPercentage, 6);
 
+            // A set with no equation for the patient's age leaves no predicted value.
+            PatientDataService older = Patient("Male", 75);
+            TestResults mep = Result(1, TestType.MEP, "Wilson (7-70 yrs)", 90.0, inRange: 1);
+            older.SaveTestResults(mep);
+            older.UpdatePredictedValues("Black And Hyatt (20-74 yrs)", (done, error) => Assert.True(done));
+            Assert.Equal((0.0, 0.0), (mep.Predicted, mep.PredictedPercentage));
+
             // Choosing the SNIP set that a result was saved with gives back the same values.
             foreach (string gender in new[] { "Male", "Female" })
             {

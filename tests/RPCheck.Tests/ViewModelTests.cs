@@ -74,5 +74,19 @@ namespace RPCheck.Tests
                 fullResults.Cleanup();
             }
         }
+
+        [Fact]
+        public void FullResultsWithTheBestTestNotLoadedShowsNoTable()
+        {
+            PatientDataService service = PatientDataServiceTests.Patient("Male", 40);
+            // The unit names test 2 as the best, but only test 1 was loaded.
+            service.SaveTestResults(PatientDataServiceTests.Result(1, TestType.MEP, "Black And Hyatt (20-74 yrs)", 90.0, 2, 1));
+
+            FullResultsViewModel fullResults = new FullResultsViewModel(service);
+            fullResults.Cleanup();
+
+            Assert.Null(fullResults.TestResult);
+            Assert.Null(fullResults.SubVm);
+        }
     }
 }
