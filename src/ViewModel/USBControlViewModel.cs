@@ -54,10 +54,10 @@ namespace CoCheckApp.ViewModel
         private string _selectedTestSubType;
         private BackgroundWorker loadAllTestsWorker;
         /// <summary>
-        /// This is set by LoadAllTestCallback and spun on by the worker thread. Each LoadTest call
-        /// must fire its callback, or the worker loops forever.
+        /// This is set by LoadAllTestCallback and waited on by the worker thread. Each LoadTest
+        /// call must fire its callback, or the worker waits forever.
         /// </summary>
-        private static bool _loadAllTestsWait;
+        private static readonly System.Threading.ManualResetEventSlim _loadAllTestsWait = new System.Threading.ManualResetEventSlim();
         /// <summary>
         /// This is the Id of the last test returned during a load-all. It is passed to
         /// ProgressChanged as UserState so that the buttons can be updated.
@@ -322,35 +322,36 @@ namespace CoCheckApp.ViewModel
             {
 
            
-            // This reads tests 1 to 9 in order, one at a time. The loop ends after test 9, or as
+            // This reads tests 1 to 10 in order, one at a time. The loop ends after test 10, or as
             // soon as a callback reports failure.
             int NoTestLoaded = 1;
             do
             {
                 Console.WriteLine("Loading test: " + NoTestLoaded.ToString());
-                _loadAllTestsWait = false;
+                _loadAllTestsWait.Reset();
                 _serialPortService.LoadTest(NoTestLoaded, SelectedTestSubType, LoadAllTestCallback);
 
-                // The busy-wait keeps the serial requests one after another. Each request's
-                // callback must set the flag before the next LoadTest call.
-                while (_loadAllTestsWait == false) { }
+                // The wait keeps the serial requests one after another. Each request's callback
+                // must set the event before the next LoadTest call.
+                _loadAllTestsWait.Wait();
 
                 Console.WriteLine("Test Loaded");
                 NoTestLoaded++;
 
                 // Progress is the next test number times 10. For example, after test 1 it reports
-                // 20, and after test 9 it reports 100.
+                // 20, and after test 10 it reports 110, which the bar (maximum 100) shows full.
                 loadAllTestsWorker.ReportProgress(NoTestLoaded * 10, (object)_loadAllTestsLasLoadedTestId);
             }
-            while (NoTestLoaded < 10 && _loadAllTestsResult);
+            while (NoTestLoaded <= 10 && _loadAllTestsResult);
             // A zero with no UserState resets the progress display without changing any button.
             loadAllTestsWorker.ReportProgress(0, null);
             StartLoadBtnEnabled = true;
 
             }
-            catch (Exception)
+            catch (Exception exception)
             {
-
+                StartLoadBtnEnabled = true;
+                Messenger.Default.Send(new SnackbarQueueObject() { Content = exception.Message, Promote = true });
             }
         }
 
@@ -359,14 +360,14 @@ namespace CoCheckApp.ViewModel
             try
             {
                 Console.WriteLine("Load all test callback fired");
-                // The wait flag is set first, so the worker is released even if the code below
-                // throws.
-                _loadAllTestsWait = true;
-
                 _loadAllTestsResult = result;
 
                 if (testResult != null)
                     _loadAllTestsLasLoadedTestId = testResult.Id;
+
+                // The wait event is set once the worker's values are in, and before the code
+                // below, so the worker is released even if that code throws.
+                _loadAllTestsWait.Set();
 
                 // The subtype list is rebuilt from the unit's stored test type after every test
                 // loaded.
@@ -425,7 +426,8 @@ namespace CoCheckApp.ViewModel
                     // service now holds.
                     _patientDataService.GetTestResultFromId((int)e.UserState, (TestResults testResult, Exception exception) =>
                     {
-
+                        // Before any test has loaded, UserState is 0 and no result is found.
+                        if (testResult == null) return;
 
                         if (testResult.IsBestTest && TestButtonList.FirstOrDefault(t => t.IsBestTest) != null) TestButtonList.First(t => t.IsBestTest).IsBestTest = false;
                         TestButtonList.First(t => t.TestId == testResult.Id).IsBestTest = testResult.IsBestTest;
@@ -568,6 +570,10 @@ namespace CoCheckApp.ViewModel
                         csv.WriteRecords(testResults.data);
                     }
                 }
+            }
+            else
+            {
+                Messenger.Default.Send(new SnackbarQueueObject() { Content = LocalizationProvider.GetLocalizedValue<string>("msgErrorExportingFile") + " " + ex.Message, Promote = true });
             }
         }
 

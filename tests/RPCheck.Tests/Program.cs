@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using CoCheckApp.Model;
 using CoCheckApp.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using Xunit;
 
 // Messenger.Default and SimpleIoc.Default are one for the whole run.
@@ -56,6 +59,41 @@ namespace RPCheck.Tests
             call(answer.SetResult);
             Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(20)), "no callback");
             return answer.Task.Result;
+        }
+
+        /// <summary>
+        /// Makes the calling thread stand for WPF's UI thread, as App does: it becomes the
+        /// dispatcher's thread, and what a BackgroundWorker posts back runs on it until done.
+        /// </summary>
+        public static void OnUiThread(Action start, Func<bool> done)
+        {
+            DispatcherHelper.Initialize();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            UiContext ui = new UiContext();
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                start();
+                while (!done() || ui.Posted.Count > 0)
+                {
+                    Assert.True(ui.Posted.TryTake(out Action posted, TimeSpan.FromSeconds(20)), "nothing came back");
+                    posted();
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private sealed class UiContext : SynchronizationContext
+        {
+            public BlockingCollection<Action> Posted { get; } = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                Posted.Add(() => callback(state));
+            }
         }
     }
 }

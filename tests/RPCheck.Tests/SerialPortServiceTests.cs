@@ -165,9 +165,54 @@ namespace RPCheck.Tests
         }
 
         [Fact]
+        public void LoadAllReadsEveryStoredTestAndEnablesStartAgain()
+        {
+            StartTest(TestType.MIP);
+            for (int slot = 2; slot <= 10; slot++)
+                Program.Answer<bool>(answer => _unit.Service.StartTest(TestType.MIP, Set, false, false, (done, result, error) => answer(done)));
+            _unit.Patients.DeleteTestResults(error => { });
+            USBControlViewModel usbControl = null;
+            try
+            {
+                // As the unit's controls open when the user chooses to download the stored tests.
+                Program.OnUiThread(
+                    () => usbControl = new USBControlViewModel(_unit.Service, _unit.Patients, Program.Get<IUnitService>(), true),
+                    () => usbControl.StartLoadBtnEnabled);
+            }
+            finally
+            {
+                Program.Answer<bool>(answer => _unit.Service.DeleteAllTests((done, error) => answer(done)));
+                usbControl?.Cleanup();
+            }
+
+            Assert.Equal(Enumerable.Range(1, 10), usbControl.TestButtonList.Where(b => b.IsLoaded).Select(b => b.TestId));
+        }
+
+        [Fact]
+        public void LoadAllWithNoStoredTestReportsItAndEnablesStartAgain()
+        {
+            Program.Answer<bool>(answer => _unit.Service.DeleteAllTests((done, error) => answer(done)));
+            Program.Snackbars(_unit.Main);
+            USBControlViewModel usbControl = null;
+            try
+            {
+                Program.OnUiThread(
+                    () => usbControl = new USBControlViewModel(_unit.Service, _unit.Patients, Program.Get<IUnitService>(), true),
+                    () => usbControl.StartLoadBtnEnabled);
+            }
+            finally
+            {
+                usbControl?.Cleanup();
+            }
+
+            Assert.Equal(new object[] { "Unable to load test, no test at that index." }, Program.Snackbars(_unit.Main));
+            Assert.DoesNotContain(usbControl.TestButtonList, b => b.IsLoaded);
+        }
+
+        [Fact]
         public void DeleteAllTestsClearsTheResultsHeldInMemoryAndEnablesStartAgain()
         {
-            StartTest(TestType.SNIP);
+            StartTest(TestType.MEP);
             Assert.True(_unit.Patients.TestsInMemoryCount() > 0);
             USBControlViewModel usbControl = new USBControlViewModel(_unit.Service, _unit.Patients, Program.Get<IUnitService>(), false);
             TaskCompletionSource<bool> startEnabled = new TaskCompletionSource<bool>();
