@@ -87,9 +87,8 @@ namespace CoCheckApp.ViewModel
                 byte[] b = new byte[fs.Length];
                 fs.Read(b, 0, (int)fs.Length);
                 fs.Close();
-                // The file is read as ASCII, which matches how SaveDetails writes it; non-ASCII
-                // characters in names do not round-trip.
-                string result = System.Text.Encoding.ASCII.GetString(b);
+                // The file is read as UTF-8, which matches how SaveDetails writes it.
+                string result = System.Text.Encoding.UTF8.GetString(b);
                 SaveDetailsModel saveDetails = JsonConvert.DeserializeObject<SaveDetailsModel>(result);
                 PatientData.DoctorName = saveDetails.DoctorName;
                 PatientData.Organisation = saveDetails.Organisation;
@@ -156,7 +155,7 @@ namespace CoCheckApp.ViewModel
             // previous file.
             SaveDetailsModel saveDetails = new SaveDetailsModel() { DoctorName = PatientData.DoctorName, Organisation = PatientData.Organisation };
             string json = JsonConvert.SerializeObject(saveDetails);
-            Byte[] bytes = Encoding.ASCII.GetBytes(json);
+            Byte[] bytes = Encoding.UTF8.GetBytes(json);
             if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\RPCheck"))
             {
                 Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\RPCheck");

@@ -238,6 +238,7 @@ namespace CoCheckApp.ViewModel
                 switch (msg.ToView)
                 {
                     case "ExistingTestCheck":
+                        if (null != MainWindow2VM) MainWindow2VM.Cleanup();
                         MainWindow2VM = new DownloadExistingLogsChoiceViewModel();                       
                         break;
                     case "USBControl":
@@ -364,6 +365,10 @@ namespace CoCheckApp.ViewModel
                 else
                 {
                     Message = item.PortName + " disconnected";
+                    // The panes are cleaned up first, so they stop receiving messages.
+                    if (null != MainWindowVM) MainWindowVM.Cleanup();
+                    if (null != MainWindow2VM) MainWindow2VM.Cleanup();
+                    if (null != MainWindow3VM) MainWindow3VM.Cleanup();
                     MainWindowVM = null;
                     MainWindow2VM = null;
                     MainWindow3VM = null;
@@ -442,22 +447,22 @@ namespace CoCheckApp.ViewModel
 
                     int bestTestIndex = 0;
 
-                    // The chart uses the first test flagged best, counting deleted tests in the
-                    // index.
+                    // The chart uses the first test flagged best and not deleted, counting deleted
+                    // tests in the index. With none, the index ends at Count and the chart is empty.
                     foreach (TestResults result in patient.TestResults)
                     {
-                        if (result.IsBestTest) break;
+                        if (result.IsBestTest && !result.IsDeleted) break;
                         bestTestIndex++;
                     }
 
                     int findMax = 0;
 
-                    SeriesCollection seriesCollection = ChartHelper.GenerateGraph(patient.TestResults[bestTestIndex]);
+                    SeriesCollection seriesCollection = bestTestIndex < patient.TestResults.Count ? ChartHelper.GenerateGraph(patient.TestResults[bestTestIndex]) : new SeriesCollection();
 
                     // The X axis maximum follows the sample count of the best test: up to 50
                     // samples gives 2, up to 100 gives 4, more gives 6. For example, 75 samples
                     // gives an axis maximum of 4.
-                    if (patient.TestResults[bestTestIndex].data.Count <= 50) findMax = 2;
+                    if (bestTestIndex == patient.TestResults.Count || patient.TestResults[bestTestIndex].data.Count <= 50) findMax = 2;
                     else if (patient.TestResults[bestTestIndex].data.Count <= 100) findMax = 4; else findMax = 6;
 
                     CartesianChart chart = new CartesianChart
@@ -602,7 +607,7 @@ namespace CoCheckApp.ViewModel
 
 
                     // The table uses the test flagged best and not deleted. If several qualify,
-                    // the last one wins.
+                    // the last one wins. With none, the table shows no values.
                     TestResults bestTest = null;
 
                     foreach (TestResults result in patient.TestResults)
@@ -625,7 +630,7 @@ namespace CoCheckApp.ViewModel
 
 
 
-                    switch (bestTest.TestType)
+                    switch (bestTest?.TestType)
                     {
                         case TestType.MEP:
                             gfx.DrawString("MEP", strFormat, whiteBrush, new XRect(10, tableRect.Y + 16, blockWidth, 15), xStringFormat);
@@ -653,29 +658,29 @@ namespace CoCheckApp.ViewModel
                         gfx.DrawString(bestTest.AveragePressure.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth), tableRect.Y + 16, blockWidth, 15), xStringFormat);
                         gfx.DrawString(bestTest.MRPD.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth), tableRect.Y + 31, blockWidth, 15), xStringFormat);
                         gfx.DrawString(bestTest.MRR.ToString("0.0"), strFormat, blackBrush, new XRect(10 + (blockWidth), tableRect.Y + 46, blockWidth, 15), xStringFormat);
-                    }
 
-                    // A predicted minimum or maximum of zero is printed as N/A instead of 0.
-                    if (bestTest.MinPredicted == 0)
-                    {
-                        gfx.DrawString("N/A", strFormat, blackBrush, new XRect(10 + (blockWidth * 2), tableRect.Y + 16, blockWidth, 15), xStringFormat);
-                    }
-                    else
-                    {
-                        gfx.DrawString(bestTest.MinPredicted.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 2), tableRect.Y + 16, blockWidth, 15), xStringFormat);
-                    }
-                    gfx.DrawString(bestTest.Predicted.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 3), tableRect.Y + 16, blockWidth, 15), xStringFormat);
+                        // A predicted minimum or maximum of zero is printed as N/A instead of 0.
+                        if (bestTest.MinPredicted == 0)
+                        {
+                            gfx.DrawString("N/A", strFormat, blackBrush, new XRect(10 + (blockWidth * 2), tableRect.Y + 16, blockWidth, 15), xStringFormat);
+                        }
+                        else
+                        {
+                            gfx.DrawString(bestTest.MinPredicted.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 2), tableRect.Y + 16, blockWidth, 15), xStringFormat);
+                        }
+                        gfx.DrawString(bestTest.Predicted.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 3), tableRect.Y + 16, blockWidth, 15), xStringFormat);
 
-                    if (bestTest.MaxPredicted == 0)
-                    {
-                        gfx.DrawString("N/A", strFormat, blackBrush, new XRect(10 + (blockWidth * 4), tableRect.Y + 16, blockWidth, 15), xStringFormat);
-                    }
-                    else
-                    {
-                        gfx.DrawString(bestTest.MaxPredicted.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 4), tableRect.Y + 16, blockWidth, 15), xStringFormat);
-                    }
+                        if (bestTest.MaxPredicted == 0)
+                        {
+                            gfx.DrawString("N/A", strFormat, blackBrush, new XRect(10 + (blockWidth * 4), tableRect.Y + 16, blockWidth, 15), xStringFormat);
+                        }
+                        else
+                        {
+                            gfx.DrawString(bestTest.MaxPredicted.ToString("0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 4), tableRect.Y + 16, blockWidth, 15), xStringFormat);
+                        }
 
-                    gfx.DrawString(bestTest.PredictedPercentage.ToString("0.0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 5), tableRect.Y + 16, blockWidth, 15), xStringFormat);
+                        gfx.DrawString(bestTest.PredictedPercentage.ToString("0.0"), strFormat, blackBrush, new XRect(10 + (blockWidth * 5), tableRect.Y + 16, blockWidth, 15), xStringFormat);
+                    }
 
                     // The MRPD and MRR rows have no predicted values, so their four right-hand
                     // cells always read N/A.
@@ -754,7 +759,7 @@ namespace CoCheckApp.ViewModel
 
                     // The second column's heading names the test type of the best test from page
                     // one.
-                    switch (bestTest.TestType)
+                    switch (bestTest?.TestType)
                     {
                         case TestType.MEP:
                             gfx.DrawString("MEP", strFormat, whiteBrush, new XRect(10 + blockWidth, tableRect.Y, blockWidth, 15), xStringFormat);

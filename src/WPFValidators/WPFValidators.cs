@@ -143,9 +143,8 @@ namespace WPFValidators
         {
             ValidationResult validationResult = new ValidationResult(true, null);
 
-            // The value must be a boxed DateTime. Null or any other type throws here instead of
-            // returning a failed result.
-            DateTime inputDateTime = (DateTime)value;
+            // The value must be a boxed DateTime. A cleared date (null) or any other type fails.
+            if (!(value is DateTime inputDateTime)) return new ValidationResult(false, ErrorMessage);
 
             // Today is judged by the UTC calendar date, and only dates before it pass.
             if(inputDateTime.Year == DateTime.UtcNow.Year && inputDateTime.Month == DateTime.UtcNow.Month && inputDateTime.Day == DateTime.UtcNow.Day)
