@@ -82,6 +82,31 @@ namespace RPCheck.Tests
                 _unit.Service.LoadTest(id, Set, (done, result, error) => answer((done, result, error))));
         }
 
+        private void DeleteAll()
+        {
+            Program.Answer<bool>(answer => _unit.Service.DeleteAllTests((done, error) => answer(done)));
+        }
+
+        /// <summary>
+        /// Opens the unit's controls as the user's choice to download the stored tests does, and
+        /// runs the load-all to its end.
+        /// </summary>
+        private USBControlViewModel LoadAll()
+        {
+            USBControlViewModel usbControl = null;
+            try
+            {
+                Program.OnUiThread(
+                    () => usbControl = new USBControlViewModel(_unit.Service, _unit.Patients, Program.Get<IUnitService>(), true),
+                    () => usbControl.StartLoadBtnEnabled);
+            }
+            finally
+            {
+                usbControl?.Cleanup();
+            }
+            return usbControl;
+        }
+
         [Fact]
         public void ConnectFindsTheUnitAndFillsItsData()
         {
@@ -171,18 +196,14 @@ namespace RPCheck.Tests
             for (int slot = 2; slot <= 10; slot++)
                 Program.Answer<bool>(answer => _unit.Service.StartTest(TestType.MIP, Set, false, false, (done, result, error) => answer(done)));
             _unit.Patients.DeleteTestResults(error => { });
-            USBControlViewModel usbControl = null;
+            USBControlViewModel usbControl;
             try
             {
-                // As the unit's controls open when the user chooses to download the stored tests.
-                Program.OnUiThread(
-                    () => usbControl = new USBControlViewModel(_unit.Service, _unit.Patients, Program.Get<IUnitService>(), true),
-                    () => usbControl.StartLoadBtnEnabled);
+                usbControl = LoadAll();
             }
             finally
             {
-                Program.Answer<bool>(answer => _unit.Service.DeleteAllTests((done, error) => answer(done)));
-                usbControl?.Cleanup();
+                DeleteAll();
             }
 
             Assert.Equal(Enumerable.Range(1, 10), usbControl.TestButtonList.Where(b => b.IsLoaded).Select(b => b.TestId));
@@ -191,19 +212,10 @@ namespace RPCheck.Tests
         [Fact]
         public void LoadAllWithNoStoredTestReportsItAndEnablesStartAgain()
         {
-            Program.Answer<bool>(answer => _unit.Service.DeleteAllTests((done, error) => answer(done)));
+            DeleteAll();
             Program.Snackbars(_unit.Main);
-            USBControlViewModel usbControl = null;
-            try
-            {
-                Program.OnUiThread(
-                    () => usbControl = new USBControlViewModel(_unit.Service, _unit.Patients, Program.Get<IUnitService>(), true),
-                    () => usbControl.StartLoadBtnEnabled);
-            }
-            finally
-            {
-                usbControl?.Cleanup();
-            }
+
+            USBControlViewModel usbControl = LoadAll();
 
             Assert.Equal(new object[] { "Unable to load test, no test at that index." }, Program.Snackbars(_unit.Main));
             Assert.DoesNotContain(usbControl.TestButtonList, b => b.IsLoaded);
